@@ -25,7 +25,9 @@ namespace WebView
           this.myControl = new WebViewer();
           this.myControl.oWebOC.WebBrowserShortcutsEnabled = false;
 
-          IOleObject oc = this.myControl.oWebOC.ActiveXInstance as IOleObject;
+          IOleObject oc = null;
+          // Where the browser has no ActiveX instance (as under Mono) there is no client site to set.
+          try { oc = this.myControl.oWebOC.ActiveXInstance as IOleObject; } catch (NotSupportedException) { }
           if (oc != null) oc.SetClientSite(new IEInteropClientSite());
               
           this.m_entityBodyEncoding = Encoding.UTF8;
