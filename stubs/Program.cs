@@ -36,12 +36,13 @@ namespace Fiddler
 
             list.SelectedIndexChanged += delegate
             {
+                Tuple<HTTPResponseHeaders, byte[]> response = list.SelectedItems.Count == 0 ? null
+                    : (Tuple<HTTPResponseHeaders, byte[]>)list.SelectedItems[0].Tag;
                 foreach (IResponseInspector2 inspector in inspectors)
                 {
-                    if (list.SelectedItems.Count == 0) { inspector.Clear(); continue; }
-                    object[] response = (object[])list.SelectedItems[0].Tag;
-                    inspector.headers = (HTTPResponseHeaders)response[0];
-                    inspector.body = (byte[])response[1];
+                    if (response == null) { inspector.Clear(); continue; }
+                    inspector.headers = response.Item1;
+                    inspector.body = response.Item2;
                 }
             };
             Application.Run(form);
@@ -67,7 +68,7 @@ namespace Fiddler
                 if (colon > 0) headers[line.Substring(0, colon).Trim()] = line.Substring(colon + 1).Trim();
             }
             byte[] body = data.Skip(pos).ToArray();
-            return new ListViewItem(Path.GetFileName(file) + "  " + status) { Tag = new object[] { headers, body } };
+            return new ListViewItem(Path.GetFileName(file) + "  " + status) { Tag = Tuple.Create(headers, body) };
         }
     }
 }
