@@ -134,7 +134,10 @@ namespace WebView
         [DispId(-5512)]
         public virtual int IDispatchInvokeHandler()
         {
-            return 1879611280;
+            return (int)(IEOptions.ShowImages | IEOptions.DisableScripts | IEOptions.DisableJava
+                | IEOptions.DisableActiveXRun | IEOptions.DisableActiveXDownload | IEOptions.NoFrameDownload
+                | IEOptions.DisableBehaviours | IEOptions.NoFrames | IEOptions.AlwaysOffline
+                | IEOptions.DisableClientPull | IEOptions.Silent);
         }
 
         public int SaveObject()
